@@ -9,7 +9,6 @@ using System.Linq;
 using System.Collections;
 using System.IO;
 using System.Reflection;
-using System.Drawing.Imaging;
 using Contracts.Data.ImportModel;
 
 
@@ -22,6 +21,14 @@ namespace ConnectorMYOB
     public abstract class MYOBConnectorDescriber<T> : 
                     BaseConnectorDescriber<T> where T : MYOBConnectorEngine
     {
+        private const string SMALL_LOGO = "ConnectorMYOB.Resources.MYOB_Small.png";
+        private const string LARGE_LOGO = "ConnectorMYOB.Resources.MYOB_Large.png";
+
+        // The test-mode setting names that MYOBConnectorEngine.ApplyTestModeFiltering reads.
+        private const string MANUAL_INDIVIDUAL_EMAIL = "Individual Email";
+        private const string MANUAL_COMPANY_NAME = "Company Name";
+        private const string MANUAL_JOB_NAME = "Job Name";
+
         /// <summary>
         /// Each mapping pairs a target attribute name with a source field name and attribute type,
         /// grouped by the entity it applies to.
@@ -135,6 +142,15 @@ namespace ConnectorMYOB
             setup.Settings.Add(new ConnectorManualModeSetting() { Name = MANUAL_JOB_NAME, Type = ConnectorMappingEntityType.Task, SourceField = "Name", Description = "Enter the exact name of a job in MYOB to import into oblazo Synergy as a task" });
            
             return setup;
+        }
+
+        private static byte[] GetResourceImageBytes(Stream stream)
+        {
+            using (var bytes = new MemoryStream())
+            {
+                stream.CopyTo(bytes);
+                return bytes.ToArray();
+            }
         }
     }
 }

@@ -9,6 +9,15 @@ namespace ConnectorMYOB
 {
   public abstract class MYOBConnectorEngine : SynergyServerScripting.Connectors.BaseConnectorEngine
   {
+    protected const int PAGE_SIZE = 400;
+
+    protected ModelRoot _import_model;
+    protected ApiConfiguration _api_configuration;
+    protected MYOB.AccountRight.SDK.Services.CompanyFileService _company_file_service;
+    private bool _only_active;
+    private List<string> _identifiers;
+    private bool _import_company_contacts;
+
     protected MYOBConnectorEngine(Contracts.Data.ConnectorInfo connector_instance, Contracts.Data.ILogger logger,
       Contracts.Data.ConnectorRunType connector_run_type,
       List<Contracts.Data.ConnectorManualModeSetting> manual_mode_settings = null,

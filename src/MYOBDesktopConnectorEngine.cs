@@ -5,20 +5,9 @@ using Contracts;
 using Contracts.Data;
 using Contracts.Data.ImportModel;
 
-using System.Data.OleDb;
-
 using MYOB.AccountRight.SDK;
 using MYOB.AccountRight.SDK.Contracts;
-using MYOB.AccountRight.SDK.Contracts.AccountsPayable;
-using MYOB.AccountRight.SDK.Contracts.AccountsReceivable;
-using MYOB.AccountRight.SDK.Contracts.GeneralLedger;
-using MYOB.AccountRight.SDK.Contracts.Inventory;
-using MYOB.AccountRight.SDK.Services.Sales;
-using MYOB.AccountRight.SDK.Services.Purchase;
-using MYOB.AccountRight.SDK.Communication;
 using MYOB.AccountRight.SDK.Services;
-
-using SynergyServerScriptingCommands;
 
 namespace ConnectorMYOB
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Contracts;
 using Contracts.Data;
-using Contracts.Data.ExportModel;
 
 namespace ConnectorMYOB
 {
