@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using AccountRightApi;
-using ConnectorMYOB;
 using Contracts.Data;
 using Contracts.Data.ImportModel;
 
