@@ -41,14 +41,13 @@ namespace ConnectorMYOB.Tests
       return info;
     }
 
-    /// <summary>The value of the entity's attribute mapped from this source field.</summary>
-    public static object Attr(Entity entity, string source_field)
-    {
-      var id = new MYOBDesktopDescriber().CreateConnectorInfo().mappings.Single(m => m.source_field == source_field).attributeid;
-      return entity.Attributes.Single(a => a.AttributeID == id).Value;
-    }
+    static int? AttributeId(string source_field) =>
+      new MYOBDesktopDescriber().CreateConnectorInfo().mappings.Single(m => m.source_field == source_field).attributeid;
 
-    public static string IdentifiedByAttribute(string source_field) =>
-      "Attribute:" + new MYOBDesktopDescriber().CreateConnectorInfo().mappings.Single(m => m.source_field == source_field).attributeid;
+    /// <summary>The value of the entity's attribute mapped from this source field.</summary>
+    public static object Attr(Entity entity, string source_field) =>
+      entity.Attributes.Single(a => a.AttributeID == AttributeId(source_field)).Value;
+
+    public static string IdentifiedByAttribute(string source_field) => "Attribute:" + AttributeId(source_field);
   }
 }
