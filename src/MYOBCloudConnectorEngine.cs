@@ -26,7 +26,7 @@ namespace ConnectorMYOB
             // run stops before any network call.
             string key = _connector_instance.configuration.First(c => c.name == "API Key").value;
             string secret = _connector_instance.configuration.First(c => c.name == "API Secret").value;
-            _logger.LogMessage(string.Format("Setting API Configuration - Key: {0}", key), LogLevel.Debug);
+            _logger.LogMessage("Setting API Configuration", LogLevel.Debug);
             // The SDK receives the key, secret and redirect address as one configuration; the auth
             // code must have been issued against these same values.
             _api_configuration = new ApiConfiguration(key, secret, "http://desktop", "https://api.myob.com/accountright", true);

@@ -28,7 +28,13 @@ namespace ConnectorMYOB.Tests
       Server.Settings["GeneralStorage"] = storage;
       var tokens_file = Path.Combine(storage, "MYOBTokens.json");
 
+      var log = new StringWriter();
+      var console = Console.Out;
+      Console.SetOut(log);
       var first = ImportCloud();
+      Console.SetOut(console);
+      Assert.Contains("Setting API Configuration", log.ToString());
+      Assert.DoesNotContain("key-1", log.ToString());
       var tokens = File.ReadAllText(tokens_file);
       Assert.Contains("AccessToken", tokens);
       Assert.Equal(4, first.Contacts.Count);
