@@ -26,7 +26,7 @@ namespace ConnectorMYOB
     {
       // This assigns a process-wide setting, so it also applies to every other outbound connection
       // made in the same process, not just to this connector.
-      System.Net.ServicePointManager.SecurityProtocol = (System.Net.SecurityProtocolType) 3072;
+      System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
       _import_model = new ModelRoot();
     }
 

@@ -41,7 +41,7 @@ namespace ConnectorMYOB
             _api_configuration = new ApiConfiguration(_connector_instance.configuration.First(c => c.name == "Base API URL").value);
 
             // Create company file service
-            _company_file_service = new CompanyFileService((IApiConfiguration) _api_configuration);
+            _company_file_service = new CompanyFileService(_api_configuration);
 
             // Extract the data
             ExtractMYOBData(null);
