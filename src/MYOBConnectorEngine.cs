@@ -104,15 +104,15 @@ namespace ConnectorMYOB
       }
 
       // Grab employees
-      var id = new MYOB.AccountRight.SDK.Services.Contact.EmployeeService(_api_configuration, null, key_store);
+      var employee_service = new MYOB.AccountRight.SDK.Services.Contact.EmployeeService(_api_configuration, null, key_store);
 
       page = 1;
       page_url = String.Format(page_query, PAGE_SIZE, PAGE_SIZE * (page - 1));
-      var employee_page = id.GetRange(company_file, page_url, credentials);
+      var employee_page = employee_service.GetRange(company_file, page_url, credentials);
 
       while (employee_page.Items.Length != 0)
       {
-        employee_page = id.GetRange(company_file, page_url, credentials);
+        employee_page = employee_service.GetRange(company_file, page_url, credentials);
 
         foreach (var employee in employee_page.Items)
         {
@@ -130,16 +130,16 @@ namespace ConnectorMYOB
 
         page++;
         page_url = String.Format(page_query, PAGE_SIZE, PAGE_SIZE * (page - 1));
-        employee_page = id.GetRange(company_file, page_url, credentials);
+        employee_page = employee_service.GetRange(company_file, page_url, credentials);
       }
 
 
       // Grab suppliers
-      var service = new MYOB.AccountRight.SDK.Services.Contact.SupplierService(_api_configuration, null, key_store);
+      var supplier_service = new MYOB.AccountRight.SDK.Services.Contact.SupplierService(_api_configuration, null, key_store);
 
       page = 1;
       page_url = String.Format(page_query, PAGE_SIZE, PAGE_SIZE * (page - 1));
-      var supplier_page = service.GetRange(company_file, page_url, credentials);
+      var supplier_page = supplier_service.GetRange(company_file, page_url, credentials);
 
       while (supplier_page.Items.Length != 0)
       {
@@ -158,15 +158,15 @@ namespace ConnectorMYOB
 
         page++;
         page_url = String.Format(page_query, PAGE_SIZE, PAGE_SIZE * (page - 1));
-        supplier_page = service.GetRange(company_file, page_url, credentials);
+        supplier_page = supplier_service.GetRange(company_file, page_url, credentials);
       }
 
       // Grab personals
-      var ps = new MYOB.AccountRight.SDK.Services.Contact.PersonalService(_api_configuration, null, key_store);
+      var personal_service = new MYOB.AccountRight.SDK.Services.Contact.PersonalService(_api_configuration, null, key_store);
 
       page = 1;
       page_url = String.Format(page_query, PAGE_SIZE, PAGE_SIZE * (page - 1));
-      var personal_page = ps.GetRange(company_file, page_url, credentials);
+      var personal_page = personal_service.GetRange(company_file, page_url, credentials);
 
       while (personal_page.Items.Length != 0)
       {
@@ -179,7 +179,7 @@ namespace ConnectorMYOB
 
         page++;
         page_url = String.Format(page_query, PAGE_SIZE, PAGE_SIZE * (page - 1));
-        personal_page = ps.GetRange(company_file, page_url, credentials);
+        personal_page = personal_service.GetRange(company_file, page_url, credentials);
       }
 
       //We hook tasks onto a dummy admin.
@@ -190,18 +190,18 @@ namespace ConnectorMYOB
 
       var task_list = new List<Task>();
       // Grab jobs
-      var js = new JobService(_api_configuration, null, key_store);
+      var job_service = new JobService(_api_configuration, null, key_store);
 
       page = 1;
       page_url = String.Format(page_query, PAGE_SIZE, PAGE_SIZE * (page - 1));
-      var job_page = js.GetRange(company_file, page_url, credentials);
+      var job_page = job_service.GetRange(company_file, page_url, credentials);
 
       while (job_page.Items.Length != 0)
       {
         task_list.AddRange(CreateTasks(job_page.Items, task_user));
         page++;
         page_url = String.Format(page_query, PAGE_SIZE, PAGE_SIZE * (page - 1));
-        job_page = js.GetRange(company_file, page_url, credentials);
+        job_page = job_service.GetRange(company_file, page_url, credentials);
       }
 
       // Insert all tasks into a dummy project.
@@ -441,7 +441,7 @@ namespace ConnectorMYOB
         }
       }
 
-      var art_contact = new Company
+      var art_company = new Company
       {
         ImportMode = ImportMode.InsertOrUpdate,
         Name = myob_contact.CompanyName,
@@ -461,10 +461,10 @@ namespace ConnectorMYOB
         )
       };
 
-      art_contact.IdentifyByAttribute(ResolveMappedAttrib(art_contact, "Company MYOB Card ID"));
+      art_company.IdentifyByAttribute(ResolveMappedAttrib(art_company, "Company MYOB Card ID"));
 
-      _import_model.Companies.Add(art_contact);
-      return art_contact;
+      _import_model.Companies.Add(art_company);
+      return art_company;
     }
 
     private Address CreateContactAddress(MYOB.AccountRight.SDK.Contracts.Version2.Contact.Address address)
