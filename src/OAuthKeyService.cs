@@ -3,7 +3,7 @@ using MYOB.AccountRight.SDK;
 using MYOB.AccountRight.SDK.Contracts;
 using Newtonsoft.Json;
 using SynergyServerScripting.Entities;
-using Contracts.IO;
+using System.IO;
 
 namespace ConnectorMYOB
 {
@@ -42,7 +42,7 @@ namespace ConnectorMYOB
             // no stored tokens, which callers treat as "not yet authorised".
             if (!string.IsNullOrWhiteSpace(general_storage) && Directory.Exists(general_storage))
             {
-                string file = Path.Combine(new string[] { general_storage, TOKENS_FILE });
+                string file = Path.Combine(general_storage, TOKENS_FILE);
                 // If the folder exists but the file does not, _tokens stays at its default of
                 // null.
                 if (File.Exists(file))
@@ -62,7 +62,7 @@ namespace ConnectorMYOB
             if (string.IsNullOrWhiteSpace(general_storage) || !Directory.Exists(general_storage))
                 throw new Exception("GeneralStorage setting needs to be defined");
 
-            File.WriteAllText(Path.Combine(new string[] { general_storage, TOKENS_FILE }), JsonConvert.SerializeObject(_tokens));
+            File.WriteAllText(Path.Combine(general_storage, TOKENS_FILE), JsonConvert.SerializeObject(_tokens));
         }
     }
 }
